@@ -1,0 +1,12 @@
+using System.CodeDom;
+using System.Windows.Forms;
+
+namespace DiplomkaSelberix
+{
+    internal class MUJALGOS
+    {
+        public MUJALGOS()
+        {
+        }
+    }
+}
