@@ -20,6 +20,7 @@ namespace DiplomkaSelberix
             this.agent = agent;
             this.rand = new Random();
             this.tree = new Tree(agent.Root);
+            this.agent.NumberOfNodes = tree.Count;
             this.SearchRunning = true;
         }
 
@@ -114,7 +115,9 @@ namespace DiplomkaSelberix
                     // A root inside the goal region moves straight onto the goal.
                     if (node.Equals(root))
                     {
-                        return this.agent.Goal;
+                        // A widened region only looks for other free paths; the root is skipped.
+                        if (area == Constants.RADIUS_OF_GOAL_REGION)
+                            return this.agent.Goal;
                     }
                     else if (cost < estimCost && MapManager.IsPathFreeForMove(node, root))
                     {

@@ -37,6 +37,7 @@ namespace DiplomkaSelberix
                     xNew.CostToParent = Tree.Distance(xNew, xClosest);
                     //Vloz new do stromu
                     tree.Insert(xNew);
+                    agent.NumberOfNodes = tree.Count;
                 }
                 }
 

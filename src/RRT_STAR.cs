@@ -36,6 +36,7 @@ namespace DiplomkaSelberix
                         if (!MapManager.IsPathFree(xNew, xNew.Parent, MapManager.staticObs)) continue;
                         //Vloz new do stromu
                         tree.Insert(xNew);
+                        agent.NumberOfNodes = tree.Count;
                         // RewireTree takes the same lock again; C# locks are re-entrant on the
                         // same thread, so this does not deadlock.
                         RewireTree(xNew);

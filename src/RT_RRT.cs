@@ -27,7 +27,10 @@ namespace DiplomkaSelberix
                     // ExpandRewire returns null when the sample is rejected or when only the
                     // nearest node was queued, so nothing is inserted then.
                     if (node != null && node.Parent != null)
+                    {
                         tree.Insert(node);
+                        agent.NumberOfNodes = tree.Count;
+                    }
                     RewireFromTreeRoot();
                 }
             }

@@ -163,5 +163,7 @@ namespace DiplomkaSelberix
         {
             this.tree.Insert(point);
         }
+
+        public int Count => this.tree.Count;
     }
 }
