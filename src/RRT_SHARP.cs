@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace DiplomkaSelberix
 {
@@ -16,17 +17,46 @@ namespace DiplomkaSelberix
         }
         public override void MainLoop()
         {
-            // With ||, this loop runs past the sample limit for as long as SearchRunning stays
-            // true.
-            while (agent.NumberOfNodes < numberOfSamples || SearchRunning)
-            { 
-            Node xRand = GenerateNewNode();
-            Extend(xRand);
-            Replan(xRand);
+            // Runs until the sample limit, or until the search is paused.
+            while (agent.NumberOfNodes < numberOfSamples && SearchRunning)
+            {
+                lock (Constants._object)
+                {
+                    Node xRand = GenerateNewNode();
+                    Extend(xRand);
+                    Replan(xRand);
+                }
             }
         }
+        /// <summary>
+        /// Passes cost changes on through the tree, the node with the smallest key first: the
+        /// children of a node whose cost fell are queued again, and its neighbours within 40 are
+        /// rewired through it where that is cheaper.
+        /// </summary>
         private void Replan(Node xRand)
         {
+            var allNodes = tree.FindAllNodes();
+            while (q.Count > 0)
+            {
+                Node v = q.Aggregate((a, b) => b.Value < a.Value ? b : a).Key;
+                q.Remove(v);
+                double costV = Tree.LenghtOfShortestPath(v, agent.Root);
+                foreach (Node u in allNodes)
+                {
+                    if (u.Parent == v)
+                        UpdateQueue(u);
+                }
+                foreach (Node u in tree.FindClosestNodes(v, 40))
+                {
+                    if (u == v || u.Parent == v) continue;
+                    double d = Tree.Distance(u, v);
+                    if (costV + d < Tree.LenghtOfShortestPath(u, agent.Root) && MapManager.IsPathFree(u, v, MapManager.staticObs))
+                    {
+                        AddParent(v, u, d);
+                        UpdateQueue(u);
+                    }
+                }
+            }
         }
         private void Extend(Node xRand)
         {
@@ -50,21 +80,23 @@ namespace DiplomkaSelberix
                 if (!MapManager.IsPathFree(xNew, node, MapManager.staticObs)) continue;
                 double d = Tree.Distance(node, xNew);
                 var costNeighbour = Tree.LenghtOfShortestPath(node, agent.Root) + d;
-                // pathToNew is never lowered when a parent is taken, so each later neighbour is
-                // still compared with the first cost and the last one beating it wins, not the
-                // cheapest.
+                // pathToNew drops with each parent taken, so the cheapest neighbour wins.
                 if (costNeighbour < pathToNew)
                 {
+                    pathToNew = costNeighbour;
                     xNew.CostToParent = d;
                     xNew.Parent = node;
                 }
 
             }
+            tree.Insert(xNew);
+            agent.NumberOfNodes = tree.Count;
             UpdateQueue(xNew);
 
         }
         private void UpdateQueue(Node xNew)
         {
+            q[xNew] = Tree.LenghtOfShortestPath(xNew, agent.Root) + Tree.Distance(xNew, agent.Goal);
         }
         private void Initialize(Node xNew, Node xClosest)
         {
