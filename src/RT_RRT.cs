@@ -143,10 +143,11 @@ namespace DiplomkaSelberix
         private Node GenerateNewNode(double pr)
         {
             Node node;
-            // 40% of samples, and every sample while the agent has no next step, are drawn
-            // uniformly across the 1100 x 750 area with few allowed neighbours. The rest are
-            // biased toward the root-to-goal box.
-            if (pr < 0.4 || agent.NextStep == null)
+            // 40% of samples, and every sample while the agent has no next step or stands at the
+            // goal's X (the root-to-goal box has no width then), are drawn uniformly across the
+            // 1100 x 750 area with few allowed neighbours. The rest are biased toward the
+            // root-to-goal box.
+            if (pr < 0.4 || agent.NextStep == null || (int)agent.Root.X == (int)agent.Goal.X)
             {
                 Constants.Density = 30;
                 Constants.MaxNumberOfNeighbours = 2;
@@ -162,8 +163,7 @@ namespace DiplomkaSelberix
                 int big_X_cor = (int)xroot.X > (int)xgoal.X ? (int)xroot.X : (int)xgoal.X;
                 int small_Y_cor = (int)xroot.Y > (int)xgoal.Y ? (int)xgoal.Y : (int)xroot.Y;
                 int big_Y_cor = (int)xroot.Y > (int)xgoal.Y ? (int)xroot.Y : (int)xgoal.Y;
-                // Random.Next's upper bound is exclusive, and the division below is an integer
-                // division that throws when the root and goal share an X coordinate.
+                // Random.Next's upper bound is exclusive.
                 double node_X_cor = rand.Next(small_X_cor, big_X_cor);
                 double node_Y_cor = xroot.Y - ((node_X_cor - xroot.X) * (big_Y_cor - small_Y_cor) / (big_X_cor - small_X_cor));
                 double radius = rand.Next(150);
