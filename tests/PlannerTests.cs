@@ -13,7 +13,11 @@ namespace DiplomkaSelberix.Tests
 {
     public class PlannerTests
     {
-        internal static void RunToEnd(BaseSearch planner)
+        /// <summary>
+        /// Runs MainLoop on a background thread, as the window does; the returned action waits for
+        /// it to end and fails on what it threw.
+        /// </summary>
+        internal static Action StartMainLoop(BaseSearch planner)
         {
             Exception error = null;
             var thread = new Thread(() =>
@@ -22,9 +26,14 @@ namespace DiplomkaSelberix.Tests
                 catch (Exception e) { error = e; }
             }) { IsBackground = true };
             thread.Start();
-            Assert.True(thread.Join(TimeSpan.FromMinutes(2)), "MainLoop did not end");
-            Assert.Null(error);
+            return () =>
+            {
+                Assert.True(thread.Join(TimeSpan.FromMinutes(2)), "MainLoop did not end");
+                Assert.Null(error);
+            };
         }
+
+        internal static void RunToEnd(BaseSearch planner) => StartMainLoop(planner)();
 
         internal static void AssertEdgesWallFree(IEnumerable<Node> nodes)
         {

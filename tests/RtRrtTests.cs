@@ -16,13 +16,7 @@ namespace DiplomkaSelberix.Tests
             {
                 var agent = new Agent(new Point(200, 400), new Point(320, 460), 10);
                 var planner = new RT_RRT(agent);
-                Exception error = null;
-                var search = new Thread(() =>
-                {
-                    try { planner.MainLoop(); }
-                    catch (Exception e) { error = e; }
-                }) { IsBackground = true };
-                search.Start();
+                var awaitEnd = PlannerTests.StartMainLoop(planner);
                 var deadline = DateTime.Now.AddMinutes(1);
                 while (!agent.IsInGoal && DateTime.Now < deadline)
                     lock (Constants._object)
@@ -32,8 +26,7 @@ namespace DiplomkaSelberix.Tests
                         planner.UpdateAgentRoot();
                     }
                 Assert.True(agent.IsInGoal);
-                Assert.True(search.Join(TimeSpan.FromSeconds(10)), "MainLoop did not end");
-                Assert.Null(error);
+                awaitEnd();
                 Assert.True(agent.RealCostOFPath >= Tree.Distance(new Node(200, 400), agent.Goal));
             }
         }
