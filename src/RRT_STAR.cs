@@ -71,8 +71,9 @@ namespace DiplomkaSelberix
                             bool ok = costBetweenNodes < 50 && MapManager.IsPathFree(nearNode, nodeCandidate, MapManager.staticObs);
                             if (ok)
                             {
-                                // This takes the last candidate cheaper than the original cost,
-                                // not the cheapest one, because currentCost is never lowered.
+                                // currentCost drops with each candidate taken, so the cheapest
+                                // one wins.
+                                currentCost = costTree;
                                 bestNode = nodeCandidate;
                                 costBetween = costBetweenNodes;
                             }

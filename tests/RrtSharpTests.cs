@@ -32,7 +32,7 @@ namespace DiplomkaSelberix.Tests
         {
             var planner = new RRT_SHARP(new Agent(new Point(200, 400), new Point(320, 460), 10)) { SearchRunning = false };
             PlannerTests.RunToEnd(planner);
-            Assert.Equal(1, planner.ReturnAllNodes().Count);
+            Assert.Single(planner.ReturnAllNodes());
         }
     }
 }
