@@ -167,11 +167,11 @@ namespace DiplomkaSelberix
                 double node_X_cor = rand.Next(small_X_cor, big_X_cor);
                 double node_Y_cor = xroot.Y - ((node_X_cor - xroot.X) * (big_Y_cor - small_Y_cor) / (big_X_cor - small_X_cor));
                 double radius = rand.Next(150);
-                // This is an integer division. For example, a height of 300 over a width of 400
-                // gives 0, so the offset direction becomes Tan(0) = 0, which points along +X.
-                double tan = (big_Y_cor - small_Y_cor) / (big_X_cor - small_X_cor);
-                double dx = Math.Cos(Math.Tan(tan)) * radius;
-                double dy = Math.Sin(Math.Tan(tan)) * radius;
+                // The offset runs at the angle whose tangent is the root-to-goal box's height over
+                // its width.
+                double tan = (double)(big_Y_cor - small_Y_cor) / (big_X_cor - small_X_cor);
+                double dx = Math.Cos(Math.Atan(tan)) * radius;
+                double dy = Math.Sin(Math.Atan(tan)) * radius;
                 if (rand.NextDouble() < 0.5)
                     node = new Node(node_X_cor + dx, node_Y_cor + dy);
                 else

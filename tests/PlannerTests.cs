@@ -33,6 +33,25 @@ namespace DiplomkaSelberix.Tests
             };
         }
 
+        /// <summary>
+        /// Gives the planned samples in turn, and throws once they are used up.
+        /// </summary>
+        internal class PlannedSamples : Random
+        {
+            private readonly Queue<double> values;
+
+            public PlannedSamples(double[] values)
+            {
+                this.values = new Queue<double>(values);
+            }
+
+            public override int Next(int maxValue) => (int)values.Dequeue();
+
+            public override int Next(int minValue, int maxValue) => (int)values.Dequeue();
+
+            public override double NextDouble() => values.Dequeue();
+        }
+
         internal static void RunToEnd(BaseSearch planner) => StartMainLoop(planner)();
 
         internal static void AssertEdgesWallFree(IEnumerable<Node> nodes)

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using DiplomkaSelberix;
@@ -9,26 +8,11 @@ namespace DiplomkaSelberix.Tests
 {
     public class RrtStarTests
     {
-        /// <summary>
-        /// Gives the planned samples in turn, and throws once they are used up.
-        /// </summary>
-        private class PlannedSamples : Random
-        {
-            private readonly Queue<int> values;
-
-            public PlannedSamples(int[] values)
-            {
-                this.values = new Queue<int>(values);
-            }
-
-            public override int Next(int maxValue) => values.Dequeue();
-        }
-
         private class PlannedRrtStar : RRT_STAR
         {
-            public PlannedRrtStar(Agent agent, params int[] samples) : base(agent)
+            public PlannedRrtStar(Agent agent, params double[] samples) : base(agent)
             {
-                rand = new PlannedSamples(samples);
+                rand = new PlannerTests.PlannedSamples(samples);
             }
         }
 
