@@ -110,7 +110,8 @@ namespace DiplomkaSelberix
             return this.tree.Search(envelope);
         }
         /// <summary>
-        /// Doubles the box from 20 until a hit occurs; on an empty tree it never ends.
+        /// Doubles the box from 20 until a hit lies within the box's half-width, so no node outside
+        /// the box is nearer; on an empty tree it never ends.
         /// </summary>
         public Node FindClosestNode(Node point)
         {
@@ -133,12 +134,11 @@ namespace DiplomkaSelberix
                             minDist = distance;
                         }
                     }
-                    break;
+                    // A hit in a corner of the box can be farther than a node just outside its edge.
+                    if (minDist <= area)
+                        break;
                 }
-                else
-                {
-                    area *= 2;
-                }
+                area *= 2;
             }
             return neighbour;
         }
