@@ -51,7 +51,7 @@ namespace DiplomkaSelberix
         /// </summary>
         public void UpdateAgentRoot()
         {
-            lock (Constants._object)
+            lock (Constants.TreeLock)
             {
                 this.agent.NextStep = PlanAgentMove();
                 if (this.agent.NextStep != null)

@@ -3,7 +3,7 @@ using System;
 namespace DiplomkaSelberix
 {
     /// <summary>
-    /// Static coordinates range over 0..WIDTH_OF_WINDOW and 0..HEIGHT_OF_WINDOW. _object is the
+    /// Static coordinates range over 0..WIDTH_OF_WINDOW and 0..HEIGHT_OF_WINDOW. TreeLock is the
     /// shared lock between tree reads and agent root moves.
     /// </summary>
     static class Constants
@@ -19,6 +19,6 @@ namespace DiplomkaSelberix
         public const double BETHA = 0.6;
         public const int TIMESPAN_FOR_REWIRE = 150;
         public const int TIMESPAN_FOR_ADD = 500;
-        public static readonly Object _object = new Object();
+        public static readonly Object TreeLock = new Object();
     }
 }

@@ -19,7 +19,7 @@ namespace DiplomkaSelberix
                 // ends once the node count reaches the limit.
                 if (SearchRunning)
                 { 
-                lock (Constants._object)
+                lock (Constants.TreeLock)
                 {
                     // The shared lock is held for one whole sample-and-insert step, so the tree is
                     // never read half-updated.

@@ -20,7 +20,7 @@ namespace DiplomkaSelberix
             // Runs until the sample limit, or until the search is paused.
             while (agent.NumberOfNodes < numberOfSamples && SearchRunning)
             {
-                lock (Constants._object)
+                lock (Constants.TreeLock)
                 {
                     Node xRand = GenerateNewNode();
                     Extend(xRand);

@@ -21,7 +21,7 @@ namespace DiplomkaSelberix
                 // turns false.
                 if (agent.NumberOfNodes < numberOfSamples)
                 {
-                    lock (Constants._object)
+                    lock (Constants.TreeLock)
                     {
                         Node xRand = GenerateNewNode();
                         var xClosest = tree.FindClosestNode(xRand);
@@ -47,7 +47,7 @@ namespace DiplomkaSelberix
         }
         private void RewireTree(Node xNew)
         {
-            lock (Constants._object)
+            lock (Constants.TreeLock)
             {
                 var nearNodes = tree.FindClosestNodes(xNew, 20);
                 foreach (var nearNode in nearNodes)

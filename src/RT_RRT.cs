@@ -21,7 +21,7 @@ namespace DiplomkaSelberix
         {
             while (!agent.IsInGoal && SearchRunning)
             {
-                lock (Constants._object)
+                lock (Constants.TreeLock)
                 {
                     Node node = ExpandRewire();
                     // ExpandRewire returns null when the sample is rejected or when only the

@@ -153,7 +153,7 @@ namespace DiplomkaSelberix
 
         public IReadOnlyList<Node> FindAllNodes()
         {
-            lock (Constants._object)
+            lock (Constants.TreeLock)
             {
                 // Locks with the same object used by rerooting.
                 return this.tree.Search();

@@ -41,7 +41,7 @@ namespace DiplomkaSelberix.Tests
                 var awaitEnd = PlannerTests.StartMainLoop(planner);
                 var deadline = DateTime.Now.AddMinutes(1);
                 while (!agent.IsInGoal && DateTime.Now < deadline)
-                    lock (Constants._object)
+                    lock (Constants.TreeLock)
                     {
                         // Meanwhile the planner's thread has checked IsInGoal and waits for the lock.
                         Thread.Sleep(2);
