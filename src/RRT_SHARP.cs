@@ -46,7 +46,7 @@ namespace DiplomkaSelberix
                     if (u.Parent == v)
                         UpdateQueue(u);
                 }
-                foreach (Node u in tree.FindClosestNodes(v, 40))
+                foreach (Node u in tree.FindClosestNodes(v, Constants.MAX_EUC_DISTANCE))
                 {
                     if (u == v || u.Parent == v) continue;
                     double d = Tree.Distance(u, v);
@@ -72,7 +72,7 @@ namespace DiplomkaSelberix
             // The candidate parent's cost from the root is computed once and then used as the bar
             // each neighbour must beat.
             double distCandidateParentToTree = Tree.LenghtOfShortestPath(xClosest, agent.Root);
-            IReadOnlyList<Node> nearNodes = tree.FindClosestNodes(xNew, 40);
+            IReadOnlyList<Node> nearNodes = tree.FindClosestNodes(xNew, Constants.MAX_EUC_DISTANCE);
             double pathToNew = distCandidateParentToTree + xNew.CostToParent;
 
             foreach (Node node in nearNodes)

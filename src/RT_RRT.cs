@@ -75,7 +75,7 @@ namespace DiplomkaSelberix
             Queue<Node> Qleaf = new Queue<Node>();
             Qleaf.Enqueue(agent.Root);
             //Set expandTime to be the maxTime for extending and rewiring this tree
-            DateTime endRewiring = DateTime.Now.Add(new TimeSpan(150)); //tiks before thread break
+            DateTime endRewiring = DateTime.Now.Add(new TimeSpan(Constants.TIMESPAN_FOR_REWIRE)); //tiks before thread break
             // A breadth-first pass from the root. It can stop partway through once the time budget
             // runs out.
             while (Qleaf.Count > 0 && DateTime.Now <= endRewiring)
@@ -90,7 +90,7 @@ namespace DiplomkaSelberix
                     var costNeighbour = Tree.LenghtOfShortestPath(node, agent.Root);
                     var costRaw = Tree.LenghtOfShortestPath(xQu, agent.Root) + dist; //updated costFunction with distance
                     // Edges of 40 or longer are never rewired here.
-                    if (costRaw < costNeighbour && MapManager.IsPathFree(xQu, node, MapManager.staticObs) && dist < 40)
+                    if (costRaw < costNeighbour && MapManager.IsPathFree(xQu, node, MapManager.staticObs) && dist < Constants.MAX_EUC_DISTANCE)
                     {
                         node.Parent = xQu;
                         node.CostToParent = dist;
@@ -110,7 +110,7 @@ namespace DiplomkaSelberix
         private void RewireRandomNode()
         {
             //Set expandTime to be the maxTime for extending and rewiring this tree
-            DateTime endRewiring = DateTime.Now.Add(new TimeSpan(150)); //tiks before thread break
+            DateTime endRewiring = DateTime.Now.Add(new TimeSpan(Constants.TIMESPAN_FOR_REWIRE)); //tiks before thread break
             while (Qr.Count > 0 && DateTime.Now <= endRewiring)
             {
                 Node treeNode = Qr.Pop();
@@ -118,11 +118,11 @@ namespace DiplomkaSelberix
 
                 Node bestNode = null;
                 double cost = 0;
-                var nodesInDistance = tree.FindClosestNodes(treeNode, 40);
+                var nodesInDistance = tree.FindClosestNodes(treeNode, Constants.MAX_EUC_DISTANCE);
                 foreach (var nodeCandidate in nodesInDistance)
                 {
                     var costBetweenNodes = Tree.Distance(nodeCandidate, treeNode);
-                    if (costBetweenNodes > 40) continue;
+                    if (costBetweenNodes > Constants.MAX_EUC_DISTANCE) continue;
                     var costTree = Tree.LenghtOfShortestPath(nodeCandidate, agent.Root) + costBetweenNodes;
 
                     // costWitoutRewire drops with each improvement, so the cheapest free candidate
@@ -151,7 +151,7 @@ namespace DiplomkaSelberix
             {
                 Constants.Density = 30;
                 Constants.MaxNumberOfNeighbours = 2;
-                node = new Node(rand.Next(1100), rand.Next(750));
+                node = new Node(rand.Next(Constants.WIDTH_OF_WINDOW), rand.Next(Constants.HEIGHT_OF_WINDOW));
             }
             else
             {
