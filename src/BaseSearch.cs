@@ -58,9 +58,7 @@ namespace DiplomkaSelberix
                 {
                     // MAX_EUC_DISTANCE + 1 covers every child of the root, since steering keeps
                     // edges at most 40 long.
-                    var tmp = tree.FindClosestNodes(agent.Root, Constants.MAX_EUC_DISTANCE + 1);
-
-                    foreach (var node in tmp)
+                    foreach (var node in tree.FindClosestNodes(agent.Root, Constants.MAX_EUC_DISTANCE + 1))
                     {
                         // Children of the old root are reattached to the new root so their chains
                         // still end at it.

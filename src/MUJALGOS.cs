@@ -1,5 +1,4 @@
 using System;
-using System.CodeDom;
 using System.Drawing;
 using System.Linq;
 using System.Threading;

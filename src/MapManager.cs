@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Linq;
 
 namespace DiplomkaSelberix
 {
@@ -47,8 +46,8 @@ namespace DiplomkaSelberix
         /// </summary>
         public static Rectangle[] GetDynObstacles()
         {
-            var rectangles = new Rectangle[dynObs.Count()];
-            for (int i = 0; i < dynObs.Count(); i++)
+            var rectangles = new Rectangle[dynObs.Length];
+            for (int i = 0; i < dynObs.Length; i++)
             {
                 rectangles[i] = new Rectangle(dynObs[i].ActPoint.X - dynObs[i].Scale / 2, dynObs[i].ActPoint.Y - dynObs[i].Scale / 2, dynObs[i].Scale, dynObs[i].Scale);
             }

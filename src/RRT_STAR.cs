@@ -68,8 +68,7 @@ namespace DiplomkaSelberix
                         {
                             // Edges of 50 or longer are never used for rewiring, even when they
                             // would be cheaper.
-                            bool ok = costBetweenNodes < 50 && MapManager.IsPathFree(nearNode, nodeCandidate, MapManager.staticObs);
-                            if (ok)
+                            if (costBetweenNodes < 50 && MapManager.IsPathFree(nearNode, nodeCandidate, MapManager.staticObs))
                             {
                                 // currentCost drops with each candidate taken, so the cheapest
                                 // one wins.

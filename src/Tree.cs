@@ -1,7 +1,6 @@
 using RBush;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using static System.Math;
 
 namespace DiplomkaSelberix
@@ -82,7 +81,7 @@ namespace DiplomkaSelberix
         public static double LenghtOfShortestPath(Node node, Node root)
         {
             var tmp = node;
-            var cost = (double)0;
+            double cost = 0;
             while (true)
             {
                 if (root.Equals(tmp))
@@ -121,13 +120,12 @@ namespace DiplomkaSelberix
             {
                 var envelope = new Envelope(point.X - area, point.Y - area, point.X + area, point.Y + area);
                 var nodes = this.tree.Search(envelope);
-                if (nodes.Count() > 0)
+                if (nodes.Count > 0)
                 {
-                    var distance = (double)0;
                     var minDist = Double.MaxValue;
                     foreach (var node in nodes)
                     {
-                        distance = Math.Sqrt(Math.Pow(point.X - node.X, 2) + Math.Pow(point.Y - node.Y, 2));
+                        var distance = Math.Sqrt(Math.Pow(point.X - node.X, 2) + Math.Pow(point.Y - node.Y, 2));
                         if (distance < minDist)
                         {
                             neighbour = node;
