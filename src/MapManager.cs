@@ -58,12 +58,12 @@ namespace DiplomkaSelberix
         {
             foreach (var obs in dynObs)
             {
-                // Per-step offset; integer division, so after Velocity steps the obstacle may fall
-                // slightly short of Goal.
-                var disX = (obs.Goal.X - obs.Root.X) / obs.Velocity;
-                var disY = (obs.Goal.Y - obs.Root.Y) / obs.Velocity;
-                // After Velocity + 1 moves it changes direction and counts again from 1.
-                if (obs.Velocity < obs.Iteration)
+                // Per-step offset; integer division, so after StepsPerLeg steps the obstacle may
+                // fall slightly short of Goal.
+                var disX = (obs.Goal.X - obs.Root.X) / obs.StepsPerLeg;
+                var disY = (obs.Goal.Y - obs.Root.Y) / obs.StepsPerLeg;
+                // After StepsPerLeg + 1 moves it changes direction and counts again from 1.
+                if (obs.StepsPerLeg < obs.Iteration)
                 {
                     obs.Forward = !obs.Forward;
                     obs.Iteration = 1;

@@ -11,7 +11,7 @@ namespace DiplomkaSelberix
         public Point Goal { get; set; }
         public Point Root { get; set; }
         public Point ActPoint { get; set; }
-        public int Velocity { get; }
+        public int StepsPerLeg { get; }
         public bool Forward { get; set; }
         public int Iteration { get; set; }
         public int Scale { get; }
@@ -21,9 +21,9 @@ namespace DiplomkaSelberix
             this.Root = root;
             this.Goal = goal;
             this.ActPoint = root;
-            // Velocity holds the number of steps per leg, not a speed: a length of 200 with
-            // velocity 10 gives 20 steps. Integer division truncates.
-            this.Velocity = ((int)Math.Sqrt(Math.Pow(root.X - goal.X, 2) + Math.Pow(root.Y - goal.Y, 2))) / velocity;
+            // The leg's length over the velocity: a length of 200 with velocity 10 gives 20 steps.
+            // Integer division truncates.
+            this.StepsPerLeg = ((int)Math.Sqrt(Math.Pow(root.X - goal.X, 2) + Math.Pow(root.Y - goal.Y, 2))) / velocity;
             this.Forward = true;
             this.Iteration = 1;
             this.Scale = scale;

@@ -141,7 +141,7 @@ namespace DiplomkaSelberix.Tests
         public void ObstaclesTurnBackAtTheEndsOfTheirLegs()
         {
             var seen = MapManager.dynObs.Select(o => new HashSet<Point>()).ToArray();
-            int updates = 2 * MapManager.dynObs.Max(o => o.Velocity);
+            int updates = 2 * MapManager.dynObs.Max(o => o.StepsPerLeg);
             for (int i = 0; i < updates; i++)
             {
                 MapManager.UpdateObstacles();
@@ -151,11 +151,11 @@ namespace DiplomkaSelberix.Tests
             for (int o = 0; o < seen.Length; o++)
             {
                 var obs = MapManager.dynObs[o];
-                var farEnd = new Point(obs.Root.X + obs.Velocity * ((obs.Goal.X - obs.Root.X) / obs.Velocity),
-                                       obs.Root.Y + obs.Velocity * ((obs.Goal.Y - obs.Root.Y) / obs.Velocity));
+                var farEnd = new Point(obs.Root.X + obs.StepsPerLeg * ((obs.Goal.X - obs.Root.X) / obs.StepsPerLeg),
+                                       obs.Root.Y + obs.StepsPerLeg * ((obs.Goal.Y - obs.Root.Y) / obs.StepsPerLeg));
                 Assert.Contains(obs.Root, seen[o]);
                 Assert.Contains(farEnd, seen[o]);
-                Assert.Equal(obs.Velocity + 1, seen[o].Count);
+                Assert.Equal(obs.StepsPerLeg + 1, seen[o].Count);
             }
         }
 
