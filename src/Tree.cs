@@ -125,7 +125,7 @@ namespace DiplomkaSelberix
                     var minDist = Double.MaxValue;
                     foreach (var node in nodes)
                     {
-                        var distance = Math.Sqrt(Math.Pow(point.X - node.X, 2) + Math.Pow(point.Y - node.Y, 2));
+                        var distance = Distance(point, node);
                         if (distance < minDist)
                         {
                             neighbour = node;
